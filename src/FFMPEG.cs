@@ -51,7 +51,7 @@ public class FFMPEG
 				// A non-numeric or missing part throws here and falls through to the text search
 				// below. For example, 1920/1080 gives 1.78 and maps to 16:9, 720/576 gives 1.25
 				// and maps to 4:3, and 1920/800 gives 2.4 and maps to 2.35:1.
-				dRatio = Utils.CDbl(parts[0]) / Utils.CDbl(parts[1]);
+				dRatio = double.Parse(parts[0]) / double.Parse(parts[1]);
 				if (dRatio <= 1.5)
 				{
 					sAspect = "4:3";
@@ -148,13 +148,12 @@ public class FFMPEG
 			if (sAudioLine.Contains(" channel"))
 			{
 				// Newer output writes "stereo" or "6 channels" after the sample rate; older output
-				// ends the field with a comma. The "00 Hz, " anchor assumes the sample rate ends
-				// in 00.
-				sChannels = Utils.ChopperBlank(sAudioLine, "00 Hz, ", " channel");
+				// ends the field with a comma. The " Hz, " anchor follows any sample rate.
+				sChannels = Utils.ChopperBlank(sAudioLine, " Hz, ", " channel");
 			}
 			else
 			{
-				sChannels = Utils.ChopperBlank(sAudioLine, "00 Hz, ", ",");
+				sChannels = Utils.ChopperBlank(sAudioLine, " Hz, ", ",");
 			}
 			if (sChannels == "stereo")
 			{

@@ -305,7 +305,11 @@ public class Utils
 
 			WebResponse resp = req.GetResponse();
 			var sr = new System.IO.StreamReader(resp.GetResponseStream());
-			return sr.ReadToEnd();
+			string sReturn = sr.ReadToEnd();
+			sr.Close();
+			resp.Close();
+
+			return sReturn;
 		}
 		catch (System.TimeoutException)
 		{
@@ -343,10 +347,11 @@ public class Utils
 			httpReq.MaximumAutomaticRedirections = 3;
 
 			WebResponse resp = req.GetResponse();
-			var sr = new System.IO.StreamReader(resp.GetResponseStream());
-			// The body is decoded as text and then re-encoded as ASCII, so any byte above 127 does
-			// not survive the round trip.
-			return CByteASCII(sr.ReadToEnd());
+			MemoryStream mStream = new MemoryStream();
+			resp.GetResponseStream().CopyTo(mStream);
+			resp.Close();
+
+			return mStream.ToArray();
 		}
 		catch (System.TimeoutException)
 		{
@@ -387,7 +392,11 @@ public class Utils
 
 			WebResponse resp = req.GetResponse();
 			var sr = new System.IO.StreamReader(resp.GetResponseStream());
-			return sr.ReadToEnd();
+			string sReturn = sr.ReadToEnd();
+			sr.Close();
+			resp.Close();
+
+			return sReturn;
 		}
 		catch (System.TimeoutException)
 		{
@@ -619,7 +628,7 @@ public class Utils
 			#endregion
 			
 			mStream.Position = 0;
-			http_data = new HTTP_Data (mStream.ToArray());
+			http_data = new HTTP_Data (mStream.ToArray(), sURL);
 
 			mStream.Position = http_data.HeadersEnd;
 
@@ -678,6 +687,8 @@ public class Utils
 			HttpWebResponse hwr = (HttpWebResponse)resp;
 			// Cookies from the response are merged into the caller's container for later requests.
 			cc.Add (hwr.Cookies);
+			sr.Close();
+			resp.Close();
 
 			return sReturn;
 		}
@@ -911,9 +922,9 @@ public class HTTP_Data
 				{
 					if (sLine.ToLower().StartsWith("content-disposition: "))
 					{
-						// Quotes around the filename are kept as sent. The value is cut at the
-						// next ';' if there is one.
-						return Utils.Chopper (sLine.Substring(21), "filename=", ";");
+						// Quotes around the filename are dropped. The value is cut at the next
+						// ';' if there is one.
+						return Utils.Chopper (sLine.Substring(21), "filename=", ";").Trim('"');
 					}
 				}
 			}
