@@ -6,7 +6,7 @@ public class TextTests
 	public void ChoppersSplittersAndConvertersWork()
 	{
 		Assert.Equal("1", Utils.Chopper("a=1;b", "a=", ";"));
-		Assert.Equal("=1", Utils.Chopper("a=1;b", "a", ";", 0));
+		Assert.Equal("1", Utils.Chopper("a=1;b", "a", ";", 1));
 		Assert.Equal("1;b", Utils.ChopperBlank("a=1;b", "a=", string.Empty));
 		Assert.Equal(new string[] { "a", "b" }, Utils.SubStrings("a,,b", ","));
 		Assert.Equal(new string[] { "a", "", "b" }, Utils.SubStringsDups("a,,b", ","));
