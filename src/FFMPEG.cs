@@ -28,11 +28,13 @@ public class FFMPEG
 				// pixel size, because anamorphic video stores a different width than it shows.
 				if (Utils.ChopperBlank(sVideoLine, " DAR ", "]").Length == 0)
 				{
-					// The text before the first "x" ends with the width, and the text after it
-					// starts with the height. Trimming to the last space and the first comma
-					// isolates "1280" and "720".
-					sWidth = Utils.ChopperBlank(sVideoLine, string.Empty, "x");
-					sHeight = Utils.ChopperBlank(sVideoLine, "x", string.Empty);
+					// The size field ", 1280x720" is cut out first, so an "x" in a codec tag such as
+					// "(avc1 / 0x31637661)" is passed over. The text before its "x" ends with the
+					// width, and the text after it is the height; trimming to the last space
+					// isolates "1280".
+					string sSize = Regex.Match(sVideoLine, ", [0-9]+x[0-9]+").Value;
+					sWidth = Utils.ChopperBlank(sSize, string.Empty, "x");
+					sHeight = Utils.ChopperBlank(sSize, "x", string.Empty);
 					if (sWidth.Contains(" "))
 					{
 						sWidth = sWidth.Substring(sWidth.LastIndexOf(" ") + 1);
@@ -180,7 +182,7 @@ public class FFMPEG
 		get
 		{
 			string sAudioLine = Utils.ChopperBlank(sResultChunk, ": Audio: ", "\r\n");
-			string sCodec = Utils.ChopperBlank(sAudioLine, string.Empty, ",");
+			string sCodec = Utils.ChopperBlank(Utils.ChopperBlank(sAudioLine, string.Empty, ","), string.Empty, " ");
 			if (sCodec == "dca")
 			{
 				return "DTS";
@@ -198,7 +200,7 @@ public class FFMPEG
 		get
 		{
 			string sAudioLine = Utils.ChopperBlank(sResultChunk, ": Audio: ", "\r\n");
-			string sCodec = Utils.ChopperBlank(sAudioLine, string.Empty, ",");
+			string sCodec = Utils.ChopperBlank(Utils.ChopperBlank(sAudioLine, string.Empty, ","), string.Empty, " ");
 			return sCodec.ToUpper();
 		}
 	}
@@ -232,7 +234,7 @@ public class FFMPEG
 		get
 		{
 			string sVideoLine = Utils.ChopperBlank(sResultChunk, ": Video: ", "\r\n");
-			string sCodec = Utils.ChopperBlank(sVideoLine, string.Empty, ",");
+			string sCodec = Utils.ChopperBlank(Utils.ChopperBlank(sVideoLine, string.Empty, ","), string.Empty, " ");
 			switch (sCodec)
 			{
 				case "mpegvideo":
@@ -283,7 +285,7 @@ public class FFMPEG
 		get
 		{
 			string sVideoLine = Utils.ChopperBlank(sResultChunk, ": Video: ", "\r\n");
-			string sCodec = Utils.ChopperBlank(sVideoLine, string.Empty, ",");
+			string sCodec = Utils.ChopperBlank(Utils.ChopperBlank(sVideoLine, string.Empty, ","), string.Empty, " ");
 			return sCodec.ToUpper();
 		}
 	}
@@ -372,8 +374,8 @@ public class FFMPEG
 			if (w == 720 && h == 480) return "480i";
 			if (w == 720 && h == 486) return "480i";
 			if (w == 704 && h == 480) return "480p";
-			if (w == 1024 && h == 768) return "480";
-			if (w == 800 && h == 600) return "480";
+			if (w == 1024 && h == 768) return "XGA";
+			if (w == 800 && h == 600) return "SVGA";
 			if (w == 640 && h == 480) return "SD-VGA";
 			if (w == 320 && h == 240) return "LOW-QVGA";
 			if (w >= 3840 && h >= 2160) return "2160p";
@@ -411,7 +413,7 @@ public class FFMPEG
 		}
 		catch
 		{
-			Valid = true;
+			Valid = false;
 		}
 	}
 
@@ -488,6 +490,7 @@ public class FFMPEG
 			output.Append(sLine).Append("\r\n");
 		}
 		process.WaitForExit();
+		process.Close();
 		return output.ToString();
 	}
 }

@@ -114,7 +114,7 @@ public class Utils
 	public static string GetAppSetting (string sKeyName)
     {
 		string sTemp = string.Empty;
-    	try { sTemp = AppSettingKey.GetValue(sKeyName, string.Empty).ToString(); } catch {}
+    	try { RegistryKey rk = AppSettingKey; sTemp = rk.GetValue(sKeyName, string.Empty).ToString(); rk.Close(); } catch {}
     	return sTemp;
     }
     
@@ -123,14 +123,16 @@ public class Utils
 		try
         {
 			// An empty or null value removes the setting rather than storing an empty string.
+			RegistryKey rk = AppSettingKey;
 			if (string.IsNullOrEmpty(sKeyValue))
 			{
-				AppSettingKey.DeleteValue(sKeyName);
+				rk.DeleteValue(sKeyName);
 			}
 			else
 			{
-				AppSettingKey.SetValue (sKeyName, sKeyValue);	
+				rk.SetValue (sKeyName, sKeyValue);	
 			}
+			rk.Close();
         }
     	catch {}
     }
@@ -311,7 +313,7 @@ public class Utils
 
 			return sReturn;
 		}
-		catch (System.TimeoutException)
+		catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
 		{
 			return("[timeout]");
 		}
@@ -353,7 +355,7 @@ public class Utils
 
 			return mStream.ToArray();
 		}
-		catch (System.TimeoutException)
+		catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
 		{
 			return(CByteASCII("[timeout]"));
 		}
@@ -398,7 +400,7 @@ public class Utils
 
 			return sReturn;
 		}
-		catch (System.TimeoutException)
+		catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
 		{
 			return("[timeout]");
 		}
@@ -420,11 +422,12 @@ public class Utils
 		{
 			Uri uri = new Uri (sURL);
 			MemoryStream mStream = new MemoryStream();
+			Socket s = null;
 
 			#region Headers First
 			try
 			{
-				Socket s = new Socket (AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); // type of socket
+				s = new Socket (AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); // type of socket
 				
 				s.Connect (uri.Host, 80); // connect socket to host
 				
@@ -453,15 +456,16 @@ public class Utils
 						byte[] bData = new byte[4096];
 						int iCount = s.Available;
 						
-						// At most 4096 bytes are taken per pass because bData is that size.
+						// At most 4096 bytes are taken per pass because bData is that size, and only the
+						// bytes that Receive reports are written.
 						if (iCount > 4096)
 						{
-							s.Receive(bData, 4096, System.Net.Sockets.SocketFlags.Partial );
-							mStream.Write (bData, 0, 4096);
+							iCount = s.Receive(bData, 4096, System.Net.Sockets.SocketFlags.None );
+							mStream.Write (bData, 0, iCount);
 						}
 						else
 						{
-							s.Receive(bData, iCount, System.Net.Sockets.SocketFlags.None );
+							iCount = s.Receive(bData, iCount, System.Net.Sockets.SocketFlags.None );
 							mStream.Write (bData, 0, iCount);
 						}
 					}
@@ -495,13 +499,16 @@ public class Utils
 						}
 					}
 				}
+				s.Close();
 			}
 			catch (System.Threading.ThreadAbortException)
 			{
+				if (s != null) { s.Close(); }
 				return null;
 			}
 			catch
 			{
+				if (s != null) { s.Close(); }
 				return null;
 			}
 			#endregion
@@ -545,7 +552,7 @@ public class Utils
 			#region Data Fetching
 			try
 			{
-				Socket s = new Socket (AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); // type of socket
+				s = new Socket (AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); // type of socket
 				
 				s.Connect (uri.Host, 80); // connect socket to host
 				
@@ -580,12 +587,12 @@ public class Utils
 						
 						if (iCount > 4096)
 						{
-							s.Receive(bData, 4096, System.Net.Sockets.SocketFlags.Partial );
-							mStream.Write (bData, 0, 4096);
+							iCount = s.Receive(bData, 4096, System.Net.Sockets.SocketFlags.None );
+							mStream.Write (bData, 0, iCount);
 						}
 						else
 						{
-							s.Receive(bData, iCount, System.Net.Sockets.SocketFlags.None );
+							iCount = s.Receive(bData, iCount, System.Net.Sockets.SocketFlags.None );
 							mStream.Write (bData, 0, iCount);
 						}
 					}
@@ -619,9 +626,11 @@ public class Utils
 						}
 					}
 				}
+				s.Close();
 			}
 			catch
 			{
+				if (s != null) { s.Close(); }
 				return null;
 			}
 			
@@ -692,7 +701,7 @@ public class Utils
 
 			return sReturn;
 		}
-		catch (System.TimeoutException)
+		catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
 		{
 			return("[timeout]");
 		}
@@ -741,7 +750,7 @@ public class Utils
 
 			return sReturn;
 		}
-		catch (System.TimeoutException)
+		catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
 		{
 			return("[timeout]");
 		}
@@ -792,7 +801,7 @@ public class Utils
 
 			return sReturn;
 		}
-		catch (System.TimeoutException)
+		catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
 		{
 			return("[timeout]");
 		}

@@ -40,7 +40,18 @@ public class FFMPEGTests
 	}
 
 	[Fact]
-	public void FilesWithoutVideoHaveNoAspect()
+	public void AClipWithACodecTagAndNoDisplayRatio()
+	{
+		MainWindow.Open();
+		FFMPEG info = new FFMPEG(MakeMedia("clip.mp4", "-f lavfi -i testsrc=size=1280x720:rate=25 -f lavfi -i sine -vf setsar=0 -pix_fmt yuv420p -c:v libx264 -c:a aac"));
+		Assert.Equal("16:9", info.Aspect);
+		Assert.Equal("MPEG-4", info.VideoCodec);
+		Assert.Equal("H264", info.VideoCodecRaw);
+		Assert.Equal("AAC", info.AudioCodec);
+	}
+
+	[Fact]
+	public void MissingFilesAnalyzerOrVideoGiveNoDetails()
 	{
 		MainWindow.Open();
 		FFMPEG missing = new FFMPEG(Path.Combine(Path.GetTempPath(), "no such clip.mpg"));
@@ -51,11 +62,23 @@ public class FFMPEGTests
 		Assert.Equal(string.Empty, missing.AudioChannels);
 		Assert.Equal("unknown", missing.Quality);
 
-		FFMPEG song = new FFMPEG(MakeMedia("song.mp3", "-f lavfi -i sine=sample_rate=22050"));
+		string sSong = MakeMedia("song.mp3", "-f lavfi -i sine=sample_rate=22050");
+		FFMPEG song = new FFMPEG(sSong);
 		Assert.True(song.Valid);
 		Assert.Equal("unknown", song.Aspect);
 		Assert.Equal("mono", song.AudioChannels);
 		Assert.Equal("22050", song.AudioFreq);
 		Assert.Equal("MP3", song.AudioCodec);
+
+		string sPath = Environment.GetEnvironmentVariable("PATH");
+		Environment.SetEnvironmentVariable("PATH", Path.GetTempPath());
+		try
+		{
+			Assert.False(new FFMPEG(sSong).Valid);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("PATH", sPath);
+		}
 	}
 }
