@@ -21,7 +21,7 @@ public class FFMPEG
 			string sAspect = "unknown";
 			try
 			{
-				string[] parts = new string[0];
+				string[] parts;
 				string sWidth, sHeight;
 				double dRatio;
 				// When the line has a "DAR a:b]" display ratio, it is preferred over the coded

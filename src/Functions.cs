@@ -715,7 +715,7 @@ public class Utils
 	{
 		try
 		{
-			var req = (WebRequest)WebRequest.Create(sURL);
+			var req = WebRequest.Create(sURL);
             req.Credentials = CredentialCache.DefaultCredentials;
             HttpWebRequest httpReq = (HttpWebRequest)req;
 			
@@ -764,7 +764,7 @@ public class Utils
 	{
 		try
 		{
-			var req = (WebRequest)WebRequest.Create(sURL);
+			var req = WebRequest.Create(sURL);
             req.Credentials = CredentialCache.DefaultCredentials;
             HttpWebRequest httpReq = (HttpWebRequest)req;
 			
