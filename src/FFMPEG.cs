@@ -256,7 +256,7 @@ public class FFMPEG
 				case "3g2":
 				case "mj2":
 				case "h264":
-				case "livx264":
+				case "libx264":
 				case "libxvid":
 					return "MPEG-4";
 				case "wmv1":
