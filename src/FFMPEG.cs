@@ -39,10 +39,6 @@ public class FFMPEG
 					{
 						sWidth = sWidth.Substring(sWidth.LastIndexOf(" ") + 1);
 					}
-					if (sHeight.Contains(","))
-					{
-						sHeight = sHeight.Substring(0, sHeight.IndexOf(","));
-					}
 					parts = new string[] { sWidth, sHeight };
 				}
 				else
